@@ -515,7 +515,7 @@ namespace PeglinBalatroScore
             // Idle, not fading and fully faded out: there is nothing to tick. This also puts off
             // Build until the first throw.
             if (_timeline == null
-                || (_timeline.Phase == BombChestPhase.Idle && !_hiding && _alpha <= 0f))
+                || (_timeline.Phase == ChestPhase.Hidden && !_hiding && _alpha <= 0f))
             {
                 return;
             }
@@ -595,7 +595,7 @@ namespace PeglinBalatroScore
                 }
             }
 
-            bool wantVisible = !_hiding && _timeline.Phase != BombChestPhase.Idle;
+            bool wantVisible = !_hiding && _timeline.Phase != ChestPhase.Hidden;
             _alpha = Mathf.MoveTowards(_alpha, wantVisible ? 1f : 0f, delta / (wantVisible ? FadeInSeconds : FadeOutSeconds));
             _group.alpha = _alpha;
 

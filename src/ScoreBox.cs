@@ -52,7 +52,7 @@ namespace PeglinBalatroScore
         /// </summary>
         private long _value = -1;
 
-        public ScoreBox(Transform parent, Transform flameLayer, string name, TextAlignmentOptions alignment, int seed, FlamePalette? flamePalette)
+        public ScoreBox(Transform parent, Transform flameLayer, string name, TextAlignmentOptions alignment, int seed, FlamePalette? flamePalette = null)
         {
             Rect = NewRect(name, parent);
             _group = Rect.gameObject.AddComponent<CanvasGroup>();

@@ -3,6 +3,11 @@ using System.Collections.Generic;
 
 namespace PeglinBalatroScore.Core
 {
+    /// <summary>Hidden is first, so a new timeline starts hidden.</summary>
+    public enum ChestPhase { Hidden, Filling, Exploded }
+
+    public enum ChestEventKind { Drop, Burst, DetonateAll, ShowTotal, Hide }
+
     public struct ChestEvent
     {
         public ChestEventKind Kind;
