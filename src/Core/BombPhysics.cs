@@ -292,7 +292,7 @@ namespace PeglinBalatroScore.Core
                     float kept = tangent * Friction;
                     ball.PreviousX += -normalY * (tangent - kept);
                     ball.PreviousY += normalX * (tangent - kept);
-                    ball.Angle -= kept / ball.Radius;
+                    ball.Angle += kept / ball.Radius;
                 }
             }
         }
