@@ -63,13 +63,18 @@ namespace PeglinBalatroScore.Core
         {
             if (Phase != ScorePhase.Result) return;
             _hold -= seconds;
-            if (_hold <= 0f) Phase = ScorePhase.Ready;
+            if (_hold <= 0f) Idle();
         }
 
         /// <summary>Drops a count without a report.</summary>
         public void Clear()
         {
-            if (Phase != ScorePhase.Counting) return;
+            if (Phase == ScorePhase.Counting) Idle();
+        }
+
+        /// <summary>The idle score starts from nothing.</summary>
+        private void Idle()
+        {
             Phase = ScorePhase.Ready;
             Pegs = PerPeg = Total = 0;
         }
