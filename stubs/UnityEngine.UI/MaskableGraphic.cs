@@ -1,0 +1,8 @@
+// Stand-in for Unity's UnityEngine.UI.MaskableGraphic: a Graphic that a mask may clip.
+namespace UnityEngine.UI
+{
+    public partial class MaskableGraphic : Graphic
+    {
+        public bool maskable { get; set; } = true;
+    }
+}

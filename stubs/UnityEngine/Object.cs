@@ -1,0 +1,91 @@
+// Stand-in for Unity's UnityEngine.Object: name, instance id, hide flags, Unity's fake null (a destroyed
+// object == null), Destroy (end of frame) / DestroyImmediate, DontDestroyOnLoad, Find*OfType, Instantiate.
+using System;
+using System.Collections.Generic;
+
+namespace UnityEngine
+{
+    public partial class Object
+    {
+        static int _nextId;
+        internal static readonly List<Object> All = new List<Object>();  // live objects, in creation order
+
+        int _id;
+        string _name = "";
+        internal bool _destroyed;
+
+        public Object() { _id = ++_nextId; All.Add(this); }
+
+        public virtual string name { get { return _name; } set { _name = value ?? ""; } }
+        public HideFlags hideFlags { get; set; }
+        public int GetInstanceID() { return _id; }
+        public override string ToString() { return name + " (" + GetType().FullName + ")"; }
+
+        // A copy with its own id, registered as live (Instantiate's raw step).
+        internal Object CloneRaw()
+        {
+            var o = (Object)MemberwiseClone();
+            o._id = ++_nextId;
+            o._destroyed = false;
+            All.Add(o);
+            return o;
+        }
+
+        static bool IsNull(Object o) { return ReferenceEquals(o, null) || o._destroyed; }
+        public static bool operator ==(Object a, Object b)
+        {
+            bool an = IsNull(a), bn = IsNull(b);
+            return an || bn ? an && bn : ReferenceEquals(a, b);
+        }
+        public static bool operator !=(Object a, Object b) { return !(a == b); }
+        public static implicit operator bool(Object o) { return !IsNull(o); }
+        public override bool Equals(object other) { return other is Object o ? this == o : other == null && _destroyed; }
+        public override int GetHashCode() { return _id; }
+
+        public static void Destroy(Object obj)
+        {
+            if (IsNull(obj)) return;
+            if (obj is Transform) { EngineHost.LogError("Destroying the transform component is not allowed."); return; }
+            if (!EngineHost.Pending.Contains(obj)) EngineHost.Pending.Add(obj);
+        }
+        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) EngineHost.DestroyNow(obj); }
+
+        public static void DontDestroyOnLoad(Object target)
+        {
+            var go = target as GameObject ?? (target as Component)?.gameObject;
+            if (!IsNull(go)) go.transform.root.gameObject._dontDestroy = true;
+        }
+
+        // Found: GameObjects and components of active scene objects (not prefabs, not inactive ones).
+        public static T[] FindObjectsOfType<T>() where T : Object
+        {
+            var found = new List<T>();
+            foreach (var o in All)
+            {
+                var go = o as GameObject ?? (o as Component)?._gameObject;
+                if (o is T t && !o._destroyed && !IsNull(go) && go.InScene && go.activeInHierarchy) found.Add(t);
+            }
+            return found.ToArray();
+        }
+        public static T FindObjectOfType<T>() where T : Object
+        {
+            var all = FindObjectsOfType<T>();
+            return all.Length > 0 ? all[0] : null;
+        }
+
+        public static T Instantiate<T>(T original) where T : Object { return Copy(original, null, null); }
+        public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
+        {
+            return Copy(original, position, rotation);
+        }
+
+        static T Copy<T>(T original, Vector3? position, Quaternion? rotation) where T : Object
+        {
+            if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
+            var go = original as GameObject ?? (original as Component)?._gameObject;
+            if (go == null) return (T)original.CloneRaw();
+            var map = EngineHost.CloneTree(go, position, rotation);
+            return (T)map[original];
+        }
+    }
+}
