@@ -5,16 +5,15 @@ namespace UnityEngine.ResourceManagement.AsyncOperations
     public struct AsyncOperationHandle<TObject>
     {
         // Shared by every copy of the handle, so releasing one releases them all.
-        sealed class Operation { public TObject Result; public bool Released; }
+        sealed class Operation { public TObject Result; }
 
         readonly Operation _op;
 
         internal AsyncOperationHandle(TObject result) { _op = new Operation { Result = result }; }
 
-        public bool IsValid() { return _op != null && !_op.Released; }
         public TObject Result { get { return _op != null ? _op.Result : default(TObject); } }
         public TObject WaitForCompletion() { return Result; }
 
-        internal void Release() { if (_op != null) _op.Released = true; }
+        internal void Release() { if (_op != null) _op.Result = default(TObject); }
     }
 }

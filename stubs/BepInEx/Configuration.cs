@@ -31,7 +31,6 @@ namespace BepInEx.Configuration
     public abstract class AcceptableValueBase
     {
         public abstract object Clamp(object value);
-        public abstract bool IsValid(object value);
         public abstract string ToDescriptionString();
     }
 
@@ -48,7 +47,6 @@ namespace BepInEx.Configuration
         public T MaxValue { get; }
         public override object Clamp(object value) =>
             MinValue.CompareTo(value) > 0 ? MinValue : MaxValue.CompareTo(value) < 0 ? MaxValue : value;
-        public override bool IsValid(object value) => Equals(Clamp(value), value);
         public override string ToDescriptionString() =>
             $"# Acceptable value range: From {ConfigFile.Write(MinValue)} to {ConfigFile.Write(MaxValue)}";
     }
@@ -129,23 +127,6 @@ namespace BepInEx.Configuration
                 _entries.Add(entry);
                 Save();
                 return entry;
-            }
-        }
-
-        // Re-reads the file: bound entries take the values saved there; then it's written back (clamped).
-        public void Reload()
-        {
-            lock (_lock)
-            {
-                ReadFile();
-                foreach (ConfigEntryBase e in _entries)
-                {
-                    string text = FileValue(e.Definition.Section, e.Definition.Key);
-                    e.Owner = null;
-                    if (text != null) e.SetSerializedValue(text);
-                    e.Owner = this;
-                }
-                Save();
             }
         }
 

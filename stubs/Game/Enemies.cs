@@ -8,7 +8,7 @@ namespace Battle.Enemies
     public class Enemy : MonoBehaviour
     {
         [Flags]
-        public enum EnemyType { None = 0, Melee = 1, Ranged = 2, Boss = 4 }
+        public enum EnemyType { Melee = 1, Boss = 4 }
 
         public EnemyType enemyTypes;
         public float StartingHealth;

@@ -8,13 +8,12 @@ namespace TMPro
     // Low byte: horizontal (1 left, 2 centre, 4 right, 0x20 geometry centre); next: vertical (0x100 top, 0x200 middle, 0x400 bottom).
     public enum TextAlignmentOptions
     {
-        TopLeft = 0x101, Top = 0x102, TopRight = 0x104,
+        TopLeft = 0x101,
         Left = 0x201, Center = 0x202, Right = 0x204,
-        BottomLeft = 0x401, Bottom = 0x402, BottomRight = 0x404,
         CenterGeoAligned = 0x220,
     }
 
-    public enum TextOverflowModes { Overflow, Ellipsis, Masking, Truncate }
+    public enum TextOverflowModes { Overflow }
 
     // Every glyph advances 0.6 x font size; a line is 1.2 x font size high.
     public abstract partial class TMP_Text : MaskableGraphic
@@ -61,9 +60,6 @@ namespace TMPro
 
         float PreferredSize { get { return enableAutoSizing ? fontSizeMax : _fontSize; } }
         float WrapWidth(float width) { return enableWordWrapping && width > 0f ? width : NoLimit; }
-
-        public float preferredWidth { get { return Measure(_text, PreferredSize, NoLimit).x; } }
-        public float preferredHeight { get { return Measure(_text, PreferredSize, WrapWidth(rectTransform.rect.width)).y; } }
 
         // (widest line, lines x line height), wrapping at width; height is not a limit.
         public Vector2 GetPreferredValues(string text, float width, float height)

@@ -6,7 +6,5 @@ namespace UnityEngine.UI
         public virtual Color color { get; set; } = Color.white;
         public bool raycastTarget { get; set; } = true;
         public RectTransform rectTransform { get { return (RectTransform)transform; } }
-        // The nearest Canvas at or above this object.
-        public Canvas canvas { get { return GetComponentInParent<Canvas>(); } }
     }
 }

@@ -34,19 +34,7 @@ namespace UnityEngine
             if (layer > 0 || !_states.Contains(stateNameHash)) return;
             CurrentStateHash = stateNameHash;
         }
-        public void Play(string stateName, int layer = -1, float normalizedTime = float.NegativeInfinity)
-        {
-            Play(StringToHash(stateName), layer, normalizedTime);
-        }
 
         public void SetTrigger(string name) { _triggers = new HashSet<int>(_triggers) { StringToHash(name) }; }
-        public void ResetTrigger(string name)
-        {
-            var t = new HashSet<int>(_triggers);
-            t.Remove(StringToHash(name));
-            _triggers = t;
-        }
-        // Stand-in only: whether the trigger is set (no state machine consumes it).
-        public bool IsTriggerSet(string name) { return _triggers.Contains(StringToHash(name)); }
     }
 }

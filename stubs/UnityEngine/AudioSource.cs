@@ -22,7 +22,5 @@ namespace UnityEngine
             _startedAt = Time.unscaledTime;
             _length = clip.length;
         }
-
-        public void Stop() { _playing = false; }
     }
 }

@@ -4,7 +4,6 @@ namespace UnityEngine
 {
     public partial class Camera : Behaviour
     {
-        public bool orthographic { get { return true; } set { } }
         public float orthographicSize { get; set; } = 5f;
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;

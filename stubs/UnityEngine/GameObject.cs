@@ -151,14 +151,12 @@ namespace UnityEngine
             Collect(list, includeInactive, false);
             return list.ToArray();
         }
-        public void GetComponentsInChildren<T>(List<T> results) { GetComponentsInChildren(false, results); }
         public void GetComponentsInChildren<T>(bool includeInactive, List<T> results)
         {
             results.Clear();
             Collect(results, includeInactive, false);
         }
 
-        public T GetComponentInParent<T>() { return GetComponentInParent<T>(false); }
         public T GetComponentInParent<T>(bool includeInactive)
         {
             for (var t = _transform; t != null; t = t._parent)

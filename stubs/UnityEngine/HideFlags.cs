@@ -6,7 +6,6 @@ namespace UnityEngine
     [Flags]
     public enum HideFlags
     {
-        None = 0,
         HideInHierarchy = 1,
         DontSave = 2,
         HideAndDontSave = HideInHierarchy | DontSave,

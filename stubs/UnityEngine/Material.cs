@@ -19,22 +19,7 @@ namespace UnityEngine
         public Shader shader { get; set; }
 
         public bool HasProperty(int nameID) { return shader != null && shader.Declares(nameID); }
-        public bool HasProperty(string name) { return HasProperty(Shader.PropertyToID(name)); }
 
         public void SetTexture(int nameID, Texture value) { _textures[nameID] = value; }
-        public void SetTexture(string name, Texture value) { SetTexture(Shader.PropertyToID(name), value); }
-
-        public Texture GetTexture(int nameID)
-        {
-            Texture t;
-            return _textures.TryGetValue(nameID, out t) ? t : null;
-        }
-        public Texture GetTexture(string name) { return GetTexture(Shader.PropertyToID(name)); }
-
-        public Texture mainTexture
-        {
-            get { return GetTexture("_MainTex"); }
-            set { SetTexture("_MainTex", value); }
-        }
     }
 }

@@ -24,13 +24,6 @@ namespace UnityEngine
             return c;
         }
 
-        public void StopCoroutine(Coroutine routine)
-        {
-            if (routine == null) return;
-            routine.Finish();
-            _routines.Remove(routine);
-        }
-
         public void StopAllCoroutines()
         {
             foreach (var c in _routines) c._done = true;

@@ -1,5 +1,5 @@
 // Stand-in for Unity's UnityEngine.Object: name, instance id, hide flags, Unity's fake null (a destroyed
-// object == null), Destroy (end of frame) / DestroyImmediate, DontDestroyOnLoad, Find*OfType, Instantiate.
+// object == null), Destroy (end of frame), DontDestroyOnLoad, Find*OfType, Instantiate.
 using System;
 using System.Collections.Generic;
 
@@ -19,7 +19,6 @@ namespace UnityEngine
         public virtual string name { get { return _name; } set { _name = value ?? ""; } }
         public HideFlags hideFlags { get; set; }
         public int GetInstanceID() { return _id; }
-        public override string ToString() { return name + " (" + GetType().FullName + ")"; }
 
         // A copy with its own id, registered as live (Instantiate's raw step).
         internal Object CloneRaw()
@@ -38,7 +37,6 @@ namespace UnityEngine
             return an || bn ? an && bn : ReferenceEquals(a, b);
         }
         public static bool operator !=(Object a, Object b) { return !(a == b); }
-        public static implicit operator bool(Object o) { return !IsNull(o); }
         public override bool Equals(object other) { return other is Object o ? this == o : other == null && _destroyed; }
         public override int GetHashCode() { return _id; }
 
@@ -48,7 +46,6 @@ namespace UnityEngine
             if (obj is Transform) { EngineHost.LogError("Destroying the transform component is not allowed."); return; }
             if (!EngineHost.Pending.Contains(obj)) EngineHost.Pending.Add(obj);
         }
-        public static void DestroyImmediate(Object obj) { if (!IsNull(obj)) EngineHost.DestroyNow(obj); }
 
         public static void DontDestroyOnLoad(Object target)
         {
@@ -73,7 +70,6 @@ namespace UnityEngine
             return all.Length > 0 ? all[0] : null;
         }
 
-        public static T Instantiate<T>(T original) where T : Object { return Copy(original, null, null); }
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
             return Copy(original, position, rotation);

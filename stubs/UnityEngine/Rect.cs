@@ -15,11 +15,8 @@ namespace UnityEngine
         public float yMin { get { return _y; } }
         public float xMax { get { return _x + _w; } }
         public float yMax { get { return _y + _h; } }
-        public Vector2 min { get { return new Vector2(xMin, yMin); } }
-        public Vector2 max { get { return new Vector2(xMax, yMax); } }
         public Vector2 center { get { return new Vector2(_x + _w / 2f, _y + _h / 2f); } }
         public Vector2 size { get { return new Vector2(_w, _h); } }
-        public Vector2 position { get { return new Vector2(_x, _y); } }
 
         // Min edges inclusive, max edges exclusive.
         public bool Contains(Vector2 p) { return p.x >= xMin && p.x < xMax && p.y >= yMin && p.y < yMax; }
@@ -28,6 +25,5 @@ namespace UnityEngine
         public static bool operator !=(Rect a, Rect b) { return !(a == b); }
         public override bool Equals(object other) { return other is Rect r && this == r; }
         public override int GetHashCode() { return _x.GetHashCode() ^ (_w.GetHashCode() << 2) ^ (_y.GetHashCode() >> 2) ^ (_h.GetHashCode() >> 1); }
-        public override string ToString() { return string.Format(System.Globalization.CultureInfo.InvariantCulture, "(x:{0:F2}, y:{1:F2}, width:{2:F2}, height:{3:F2})", _x, _y, _w, _h); }
     }
 }

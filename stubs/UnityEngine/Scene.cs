@@ -7,8 +7,6 @@ namespace UnityEngine.SceneManagement
 
         internal Scene(string name) { _name = name; }
 
-        public string name { get { return _name; } }
         public bool IsValid() { return _name != null; }
-        public override string ToString() { return _name ?? "(invalid scene)"; }
     }
 }

@@ -8,11 +8,5 @@ namespace UnityEngine
         static readonly List<string> Names = new List<string> { "Default" };
 
         public static string IDToName(int id) { return id >= 0 && id < Names.Count ? Names[id] : ""; }
-        public static int NameToID(string name)
-        {
-            int id = Names.IndexOf(name);
-            if (id < 0) { id = Names.Count; Names.Add(name); }
-            return id;
-        }
     }
 }

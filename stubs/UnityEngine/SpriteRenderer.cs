@@ -4,7 +4,6 @@ namespace UnityEngine
     public partial class SpriteRenderer : Renderer
     {
         public Sprite sprite { get; set; }
-        public Color color { get; set; } = Color.white;
 
         // The sprite's local box carried through the transform (position, rotation, lossy scale).
         public override Bounds bounds

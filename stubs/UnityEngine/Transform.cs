@@ -19,7 +19,6 @@ namespace UnityEngine
             return _children[index];
         }
 
-        public int GetSiblingIndex() { return _parent == null ? 0 : _parent._children.IndexOf(this); }
         public void SetSiblingIndex(int index)
         {
             if (_parent == null) return;
@@ -40,7 +39,6 @@ namespace UnityEngine
         // The children become roots at once, keeping where they are in the world.
         public void DetachChildren() { foreach (var c in _children.ToArray()) c.SetParent(null, true); }
 
-        public void SetParent(Transform parent) { SetParent(parent, true); }
         public void SetParent(Transform parent, bool worldPositionStays)
         {
             if (ReferenceEquals(parent, _parent)) return;
@@ -73,11 +71,6 @@ namespace UnityEngine
 
         public Quaternion localRotation { get { Sync(); return _localRotation; } set { _localRotation = value; } }
         public Vector3 localScale { get { Sync(); return _localScale; } set { _localScale = value; } }
-        public Vector3 localEulerAngles
-        {
-            get { return localRotation.eulerAngles; }
-            set { _localRotation = Quaternion.Euler(value.x, value.y, value.z); }
-        }
 
         public Vector3 position
         {

@@ -5,7 +5,6 @@ namespace UnityEngine
 {
     public partial class UnityException : Exception
     {
-        public UnityException() { }
         public UnityException(string message) : base(message) { }
     }
 }
