@@ -88,13 +88,12 @@ namespace TMPro
                     {
                         character = lines[l][c],
                         isVisible = !char.IsWhiteSpace(lines[l][c]),
-                        lineNumber = l,
                         bottomLeft = new Vector3(x + c * adv, y - lh, 0f),
                         topRight = new Vector3(x + (c + 1) * adv, y, 0f),
                     });
                 }
             }
-            textInfo = new TMP_TextInfo { characterCount = chars.Count, lineCount = lines.Count, characterInfo = chars.ToArray() };
+            textInfo = new TMP_TextInfo { characterCount = chars.Count, characterInfo = chars.ToArray() };
         }
 
         // The largest size in [fontSizeMin, fontSizeMax] whose text fits the rect (fontSizeMin if none does).
@@ -163,8 +162,9 @@ namespace TMPro
                     lines.Add(line = new List<char>());
                     continue;
                 }
-                // Break after the last space that has a word before it, else as many characters as fit.
-                while (!char.IsWhiteSpace(c) && Width(line, adv) > wrapWidth + 1e-3f && Width(line, adv) > adv)
+                // Too wide (and more than one glyph): break after the last space that has a word before it,
+                // else after as many characters as fit.
+                while (!char.IsWhiteSpace(c) && Width(line, adv) > Mathf.Max(wrapWidth + 1e-3f, adv))
                 {
                     int cut = -1;
                     for (int k = line.Count - 2; k > 0 && cut < 0; k--)

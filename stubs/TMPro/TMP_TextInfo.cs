@@ -6,7 +6,6 @@ namespace TMPro
     public partial class TMP_TextInfo
     {
         public int characterCount;
-        public int lineCount;
         public TMP_CharacterInfo[] characterInfo = new TMP_CharacterInfo[0];
     }
 
@@ -15,7 +14,6 @@ namespace TMPro
     {
         public char character;
         public bool isVisible;
-        public int lineNumber;
         public Vector3 bottomLeft, topRight;
     }
 

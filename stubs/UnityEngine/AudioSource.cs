@@ -3,24 +3,21 @@ namespace UnityEngine
 {
     public partial class AudioSource : Behaviour
     {
-        bool _playing;
-        float _startedAt, _length;
+        float _endsAt;  // unscaled time
 
         public AudioClip clip { get; set; }
         public float volume { get; set; } = 1f;
 
         public bool isPlaying
         {
-            get { return _playing && isActiveAndEnabled && Time.unscaledTime < _startedAt + _length; }
+            get { return isActiveAndEnabled && Time.unscaledTime < _endsAt; }
         }
 
         // A disabled source, or one with no clip, stays silent (Unity warns and does nothing).
         public void Play()
         {
             if (clip == null || !isActiveAndEnabled) return;
-            _playing = true;
-            _startedAt = Time.unscaledTime;
-            _length = clip.length;
+            _endsAt = Time.unscaledTime + clip.length;
         }
     }
 }

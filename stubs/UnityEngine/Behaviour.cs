@@ -15,7 +15,7 @@ namespace UnityEngine
         public bool isActiveAndEnabled { get { return _enabled && Active; } }
 
         // Its object is active in a scene and not being destroyed (enabled or not).
-        bool Active
+        internal bool Active
         {
             get { return !_dying && !_destroyed && !_gameObject._dying && _gameObject.activeInHierarchy && _gameObject.InScene; }
         }

@@ -8,7 +8,9 @@ namespace UnityEngine
         public float nearClipPlane { get; set; } = 0.3f;
         public float farClipPlane { get; set; } = 1000f;
         public Rect pixelRect { get { return new Rect(0, 0, Screen.width, Screen.height); } }
-        public float aspect { get { return (float)Screen.width / Screen.height; } }
+
+        // The view is 2 x orthographicSize high and fills the screen.
+        internal float UnitsPerPixel { get { return 2f * orthographicSize / Screen.height; } }
 
         public static Camera main
         {
@@ -20,24 +22,18 @@ namespace UnityEngine
             }
         }
 
-        // z is the distance in front of the camera.
+        // The camera's position is the screen's centre; z is the distance in front of the camera.
         public Vector3 WorldToScreenPoint(Vector3 p)
         {
             var c = transform.position;
-            float size = orthographicSize;
-            return new Vector3(
-                ((p.x - c.x) / (2f * size * aspect) + 0.5f) * Screen.width,
-                ((p.y - c.y) / (2f * size) + 0.5f) * Screen.height,
-                p.z - c.z);
+            float u = UnitsPerPixel;
+            return new Vector3((p.x - c.x) / u + Screen.width / 2f, (p.y - c.y) / u + Screen.height / 2f, p.z - c.z);
         }
         public Vector3 ScreenToWorldPoint(Vector3 s)
         {
             var c = transform.position;
-            float size = orthographicSize;
-            return new Vector3(
-                c.x + (s.x / Screen.width - 0.5f) * 2f * size * aspect,
-                c.y + (s.y / Screen.height - 0.5f) * 2f * size,
-                c.z + s.z);
+            float u = UnitsPerPixel;
+            return new Vector3(c.x + (s.x - Screen.width / 2f) * u, c.y + (s.y - Screen.height / 2f) * u, c.z + s.z);
         }
     }
 }

@@ -1,14 +1,12 @@
-// Stand-in for Unity's UnityEngine.Canvas: sorting, render mode and scale factor; a root canvas keeps
-// its RectTransform filling the screen (overlay: in pixels; ScreenSpaceCamera: planeDistance in front of
-// its camera, filling the view).
+// Stand-in for Unity's UnityEngine.Canvas: sorting, render mode, root canvas; a root canvas keeps its
+// RectTransform filling the screen (overlay: in pixels; ScreenSpaceCamera: planeDistance in front of its
+// camera, filling the view), scaled by its CanvasScaler.
 using UnityEngine.UI;
 
 namespace UnityEngine
 {
     public partial class Canvas : Behaviour
     {
-        float _scaleFactor = 1f;
-
         public RenderMode renderMode { get; set; }
         public Camera worldCamera { get; set; }
         public float planeDistance { get; set; } = 100f;
@@ -22,35 +20,34 @@ namespace UnityEngine
             get
             {
                 Canvas top = this;
-                for (var t = transform == null ? null : transform._parent; t != null; t = t._parent)
-                    foreach (var c in t._gameObject._components)
-                        if (c is Canvas canvas && !canvas._destroyed) { top = canvas; break; }
+                for (var t = transform?._parent; t != null; t = t._parent)
+                {
+                    var c = On(t._gameObject);
+                    if (c != null) top = c;
+                }
                 return top;
             }
         }
-        public bool isRootCanvas { get { return ReferenceEquals(rootCanvas, this); } }
 
-        // From the root canvas's CanvasScaler when it has one.
-        public float scaleFactor
+        // The canvas on that object, if it has one that is not destroyed.
+        internal static Canvas On(GameObject go)
         {
-            get
-            {
-                var root = rootCanvas;
-                var scaler = root.GetComponent<CanvasScaler>();
-                return scaler != null ? scaler.Factor() : root._scaleFactor;
-            }
-            set { _scaleFactor = value; }
+            if (go != null)
+                foreach (var c in go._components)
+                    if (c is Canvas canvas && !canvas._destroyed) return canvas;
+            return null;
         }
 
+        // A root screen-space canvas fills the screen, in units scaled by its CanvasScaler when it has one.
         internal void Drive(RectTransform rt)
         {
-            if (renderMode == RenderMode.WorldSpace || !isRootCanvas) return;
-            float s = scaleFactor, w = Screen.width, h = Screen.height;
+            if (renderMode == RenderMode.WorldSpace || !ReferenceEquals(rootCanvas, this)) return;
+            var scaler = GetComponent<CanvasScaler>();
+            float s = scaler != null ? scaler.Factor() : 1f, w = Screen.width, h = Screen.height;
             var size = new Vector2(w / s, h / s);
             var cam = renderMode == RenderMode.ScreenSpaceCamera ? worldCamera : null;
-            if (cam == null) { rt.SetDriven(size, new Vector3(w / 2f, h / 2f, 0f), s); return; }
-            var c = cam.transform.position;
-            rt.SetDriven(size, new Vector3(c.x, c.y, c.z + planeDistance), 2f * cam.orthographicSize / h * s);
+            if (cam == null) rt.SetDriven(size, new Vector3(w / 2f, h / 2f, 0f), s);
+            else rt.SetDriven(size, cam.ScreenToWorldPoint(new Vector3(w / 2f, h / 2f, planeDistance)), cam.UnitsPerPixel * s);
         }
     }
 }

@@ -52,13 +52,12 @@ namespace UnityEngine
                 return;
             }
             Finish();
-            _owner?._routines.Remove(this);
+            _owner._routines.Remove(this);
         }
 
         // One frame's step: resumes it when what it waits for is over.
         internal void Step()
         {
-            if (_owner._destroyed) Finish();
             if (_done || _frame == Time.frameCount || Time.unscaledTime < _wakeAt) return;
             if (_waitFor != null && !_waitFor._done) return;
             _waitFor = null;

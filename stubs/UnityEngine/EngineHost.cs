@@ -5,6 +5,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Linq;
 using System.Reflection;
 
 namespace UnityEngine
@@ -12,7 +13,6 @@ namespace UnityEngine
     public static partial class EngineHost
     {
         internal const string SceneName = "Game";
-        internal static readonly List<Behaviour> Behaviours = new List<Behaviour>();
         internal static readonly List<Object> Pending = new List<Object>();
         internal static readonly List<Coroutine> Routines = new List<Coroutine>();
         static readonly HashSet<string> Tags = new HashSet<string> { "Untagged", "MainCamera" };
@@ -37,7 +37,7 @@ namespace UnityEngine
             Time._time += Time._deltaTime;
             Time._frameCount++;
 
-            var now = Behaviours.ToArray();
+            var now = Object.All.OfType<Behaviour>().ToArray();
             foreach (var b in now)
                 if (b._live && !b._started) { b._started = true; Send(b, Msg.Start); }
             foreach (var b in now)
@@ -53,7 +53,6 @@ namespace UnityEngine
                 Pending.Clear();
                 foreach (var o in batch) if (!o._destroyed) DestroyNow(o);
             }
-            Behaviours.RemoveAll(b => b._destroyed);
             Object.All.RemoveAll(o => o._destroyed);
         }
 
@@ -93,29 +92,32 @@ namespace UnityEngine
         }
         internal static void LogError(string message) { Console.Error.WriteLine("[Error  : Unity Log] " + message); }
 
+        // The object and everything under it, depth first, the object first.
+        static List<GameObject> Tree(GameObject go, List<GameObject> into = null)
+        {
+            into = into ?? new List<GameObject>();
+            into.Add(go);
+            foreach (var t in go._transform._children) Tree(t._gameObject, into);
+            return into;
+        }
+
         // Brings every behaviour in the object's hierarchy up to date (Awake, OnEnable, OnDisable).
         internal static void RefreshTree(GameObject go)
         {
             if (go == null) return;
-            foreach (var c in go._components.ToArray()) if (c is Behaviour b && !b._destroyed) b.Refresh();
-            foreach (var t in go._transform._children.ToArray()) RefreshTree(t._gameObject);
+            foreach (var g in Tree(go))
+                foreach (var c in g._components.ToArray()) if (c is Behaviour b && !b._destroyed) b.Refresh();
         }
 
         // ---- destroying ----
 
-        static void Tree(GameObject go, List<GameObject> into)
-        {
-            into.Add(go);
-            foreach (var t in go._transform._children) Tree(t._gameObject, into);
-        }
-
         // OnDisable for the live ones, then OnDestroy for those that had Awake; the children go too.
+        // Going out of life stops their coroutines (Behaviour.Refresh), and a dying one can't start any.
         internal static void DestroyNow(Object obj)
         {
             if (obj is GameObject go)
             {
-                var tree = new List<GameObject>();
-                Tree(go, tree);
+                var tree = Tree(go);
                 foreach (var g in tree) g._dying = true;
                 RefreshTree(go);
                 foreach (var g in tree)
@@ -123,7 +125,7 @@ namespace UnityEngine
                         if (c is Behaviour b && b._awoken && !b._destroyed) Send(b, Msg.OnDestroy);
                 foreach (var g in tree)
                 {
-                    foreach (var c in g._components) { (c as MonoBehaviour)?.StopAllCoroutines(); c._destroyed = true; }
+                    foreach (var c in g._components) c._destroyed = true;
                     g._destroyed = true;
                 }
                 var parent = go._transform._parent;
@@ -133,13 +135,11 @@ namespace UnityEngine
             }
             if (obj is Component comp)
             {
-                if (comp is Transform) return;
                 if (comp is Behaviour b)
                 {
                     b._dying = true;
                     b.Refresh();
                     if (b._awoken) Send(b, Msg.OnDestroy);
-                    (b as MonoBehaviour)?.StopAllCoroutines();
                 }
                 comp._gameObject?._components.Remove(comp);
             }
@@ -162,12 +162,10 @@ namespace UnityEngine
 
         // Copies the hierarchy (each object and component memberwise, arrays and lists copied), points
         // references into the original hierarchy at their copies, and brings the copy into the scene.
-        internal static Dictionary<Object, Object> CloneTree(GameObject original, Vector3? position, Quaternion? rotation)
+        internal static Dictionary<Object, Object> CloneTree(GameObject original, Vector3 position, Quaternion rotation)
         {
             var map = new Dictionary<Object, Object>(ReferenceEqualityComparer.Instance);
-            var tree = new List<GameObject>();
-            Tree(original, tree);
-            foreach (var g in tree)
+            foreach (var g in Tree(original))
             {
                 map[g] = g.CloneRaw();
                 foreach (var c in g._components) map[c] = c.CloneRaw();
@@ -176,13 +174,13 @@ namespace UnityEngine
             foreach (var copy in map.Values)
             {
                 if (copy is GameObject g) { g._asset = g._dontDestroy = g._dying = false; }
-                if (copy is Behaviour b) { b._awoken = b._started = b._live = b._dying = false; Behaviours.Add(b); }
+                if (copy is Behaviour b) b._awoken = b._started = b._live = b._dying = false;
                 if (copy is MonoBehaviour mb) mb._routines = new List<Coroutine>();
             }
             var root = (GameObject)map[original];
             root._transform._parent = null;
-            if (position.HasValue) root._transform.position = position.Value;
-            if (rotation.HasValue) root._transform.rotation = rotation.Value;
+            root._transform.position = position;
+            root._transform.rotation = rotation;
             RefreshTree(root);
             return map;
         }

@@ -31,7 +31,7 @@ namespace UnityEngine
         {
             string ns = t.Namespace ?? "";
             return t == typeof(RectTransform) || t == typeof(Canvas) || t == typeof(CanvasGroup)
-                || ns == "TMPro" || ns == "UnityEngine.UI" || ns.StartsWith("UnityEngine.UI.");
+                || ns == "TMPro" || ns == "UnityEngine.UI";
         }
 
         public Transform transform { get { return _transform; } }
@@ -62,9 +62,7 @@ namespace UnityEngine
         public static GameObject FindGameObjectWithTag(string tag)
         {
             EngineHost.CheckTag(tag);
-            foreach (var o in All)
-                if (o is GameObject g && !g._destroyed && g._tag == tag && g.InScene && g.activeInHierarchy) return g;
-            return null;
+            return Array.Find(FindObjectsOfType<GameObject>(), g => g._tag == tag);
         }
 
         public void SetActive(bool value)
@@ -86,11 +84,7 @@ namespace UnityEngine
             var c = (Component)Activator.CreateInstance(type, true);
             c._gameObject = this;
             _components.Add(c);
-            if (c is Behaviour b)
-            {
-                EngineHost.Behaviours.Add(b);
-                b.Refresh();
-            }
+            (c as Behaviour)?.Refresh();
             return c;
         }
 

@@ -12,7 +12,7 @@ namespace UnityEngine
         public Coroutine StartCoroutine(IEnumerator routine)
         {
             if (routine == null) return null;
-            if (_gameObject == null || _destroyed || !_gameObject.activeInHierarchy || !_gameObject.InScene)
+            if (_gameObject == null || !Active)
             {
                 EngineHost.LogError("Coroutine couldn't be started because the game object '" + name + "' is inactive!");
                 return null;

@@ -49,20 +49,21 @@ namespace UnityEngine
 
         public static void DontDestroyOnLoad(Object target)
         {
-            var go = target as GameObject ?? (target as Component)?.gameObject;
+            var go = GameObjectOf(target);
             if (!IsNull(go)) go.transform.root.gameObject._dontDestroy = true;
         }
+
+        // The object itself, or the one a component is on (null for anything else).
+        static GameObject GameObjectOf(Object o) { return o as GameObject ?? (o as Component)?._gameObject; }
 
         // Found: GameObjects and components of active scene objects (not prefabs, not inactive ones).
         public static T[] FindObjectsOfType<T>() where T : Object
         {
-            var found = new List<T>();
-            foreach (var o in All)
+            return Array.FindAll(Resources.FindObjectsOfTypeAll<T>(), o =>
             {
-                var go = o as GameObject ?? (o as Component)?._gameObject;
-                if (o is T t && !o._destroyed && !IsNull(go) && go.InScene && go.activeInHierarchy) found.Add(t);
-            }
-            return found.ToArray();
+                var go = GameObjectOf(o);
+                return !IsNull(go) && go.InScene && go.activeInHierarchy;
+            });
         }
         public static T FindObjectOfType<T>() where T : Object
         {
@@ -72,16 +73,10 @@ namespace UnityEngine
 
         public static T Instantiate<T>(T original, Vector3 position, Quaternion rotation) where T : Object
         {
-            return Copy(original, position, rotation);
-        }
-
-        static T Copy<T>(T original, Vector3? position, Quaternion? rotation) where T : Object
-        {
             if (IsNull(original)) throw new ArgumentException("The Object you want to instantiate is null.");
-            var go = original as GameObject ?? (original as Component)?._gameObject;
+            var go = GameObjectOf(original);
             if (go == null) return (T)original.CloneRaw();
-            var map = EngineHost.CloneTree(go, position, rotation);
-            return (T)map[original];
+            return (T)EngineHost.CloneTree(go, position, rotation)[original];
         }
     }
 }

@@ -88,26 +88,21 @@ namespace UnityEngine
         // A root Canvas on this object keeps it filling the screen.
         internal override void Sync()
         {
-            if (_syncing || _gameObject == null) return;
-            foreach (var c in _gameObject._components)
-                if (c is Canvas canvas && !canvas._destroyed)
-                {
-                    _syncing = true;
-                    try { canvas.Drive(this); } finally { _syncing = false; }
-                    return;
-                }
+            var canvas = _syncing ? null : Canvas.On(_gameObject);
+            if (canvas == null) return;
+            _syncing = true;
+            try { canvas.Drive(this); } finally { _syncing = false; }
         }
 
-        // Sets the canvas-driven values: size in canvas units, world centre and world scale.
+        // Sets the canvas-driven values: size in canvas units, world centre and world scale, unrotated.
         internal void SetDriven(Vector2 size, Vector3 world, float scale)
         {
             _anchorMin = _anchorMax = Vector2.zero;
             _pivot = Half;
             _sizeDelta = size;
-            _localRotation = _parent == null ? Quaternion.identity : Quaternion.Inverse(_parent.rotation);
-            var ps = _parent == null ? Vector3.one : _parent.lossyScale;
-            _localScale = new Vector3(Div(scale, ps.x), Div(scale, ps.y), Div(scale, ps.z));
-            localPosition = _parent == null ? world : _parent.InverseTransformPoint(world);
+            rotation = Quaternion.identity;
+            SetLossyScale(Vector3.one * scale);
+            position = world;
         }
     }
 }

@@ -12,13 +12,8 @@ namespace UnityEngine
             if (width <= 0 || height <= 0) throw new ArgumentException("Texture2D size must be positive");
             _width = width;
             _height = height;
-            format = textureFormat;
             _pixels = new Color32[width * height];
         }
-
-        public TextureFormat format { get; private set; }
-        // Stand-in only: how many times Apply uploaded the pixels.
-        public int appliedCount { get; private set; }
 
         int Index(int x, int y)
         {
@@ -46,6 +41,7 @@ namespace UnityEngine
 
         public Color32[] GetPixels32() { return (Color32[])_pixels.Clone(); }
 
-        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { appliedCount++; }
+        // Unity uploads the pixels to the GPU; here they are already where they are read from.
+        public void Apply(bool updateMipmaps = true, bool makeNoLongerReadable = false) { }
     }
 }

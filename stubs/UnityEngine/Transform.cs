@@ -56,14 +56,20 @@ namespace UnityEngine
             if (worldPositionStays)
             {
                 rotation = rot;
-                var ps = parent != null ? parent.lossyScale : Vector3.one;
-                localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
+                SetLossyScale(scale);
                 position = pos;
             }
             EngineHost.RefreshTree(_gameObject);
         }
 
-        internal static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
+        // The local scale that gives this world scale under the parent (0 where the parent's is 0).
+        internal void SetLossyScale(Vector3 scale)
+        {
+            var ps = _parent != null ? _parent.lossyScale : Vector3.one;
+            _localScale = new Vector3(Div(scale.x, ps.x), Div(scale.y, ps.y), Div(scale.z, ps.z));
+        }
+
+        static float Div(float a, float b) { return b == 0f ? 0f : a / b; }
 
         public virtual Vector3 localPosition { get { return _localPosition; } set { _localPosition = value; } }
         // A RectTransform driven by its Canvas brings its values up to date here.
