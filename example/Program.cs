@@ -70,7 +70,7 @@ static class Program
             case "map": GameHost.SetUpMap(c.Int("act"), c.Int("floor"), c.Int("cruciball", 0)); break;
             case "bossfight": GameHost.SetBossFight(c.Word(0)); break;
             case "spawn":
-                var acts = c.Keys.Where(k => k.StartsWith("act") && k.Length == 4 && char.IsDigit(k[3])).Select(k =>
+                var acts = c.Keys.Where(Command.IsActKey).Select(k =>
                 {
                     var hp = c.Text(k).Split('/');
                     if (hp.Length != 2) throw new FormatException(k + "= wants HEALTH/CRUCIBALLHEALTH");
@@ -81,7 +81,7 @@ static class Program
             case "battle": GameHost.StartBattle(c.Flag("boss"), c.Float("playerhp", 100)); break;
             case "enemy": GameHost.AddEnemy(c.Float("hp"), c.Flag("boss"), c.Flag("barricade")); break;
             case "orb": GameHost.SetOrb(c.Float("damage"), c.Float("crit", c.Float("damage")), c.Flag("heal")); break;
-            case "shot": if (!GameHost.FireShot(new Vector2(0, -1))) throw new InvalidOperationException("the battle isn't waiting for a shot"); break;
+            case "shot": GameHost.FireShot(new Vector2(0, -1)); break;
             case "peg": GameHost.HitPegs(c.Int("n", 1), c.Flag("crit")); break;
             case "multiply": GameHost.Multiply(c.Float("x")); break;
             case "bonus": GameHost.AddBonus(c.Int("n")); break;
@@ -144,6 +144,7 @@ class Command
 
     public static int ParseInt(string s) => int.TryParse(s, NumberStyles.Integer, CultureInfo.InvariantCulture, out int v) ? v : throw new FormatException($"\"{s}\" is not a whole number");
     public static float ParseFloat(string s) => float.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out float v) ? v : throw new FormatException($"\"{s}\" is not a number");
+    public static bool IsActKey(string key) => key.Length == 4 && key.StartsWith("act") && key[3] >= '1' && key[3] <= '4';
 
     // The line must fit the command's spec: its words, then known flags and keys only.
     public void Check(string spec)
@@ -151,7 +152,7 @@ class Command
         var allowed = spec.Split((char[])null, StringSplitOptions.RemoveEmptyEntries);
         int words = allowed.Count(a => a.ToUpperInvariant() == a);
         var extra = _words.Skip(words).Where(w => !allowed.Contains(w))
-            .Concat(_values.Keys.Where(k => !allowed.Contains(k + "=") && !(allowed.Contains("actN=") && k.Length == 4 && k.StartsWith("act") && k[3] >= '1' && k[3] <= '4'))).ToList();
+            .Concat(_values.Keys.Where(k => !allowed.Contains(k + "=") && !(allowed.Contains("actN=") && IsActKey(k)))).ToList();
         if (_words.Count < words) throw new FormatException($"wants {spec}");
         if (extra.Count > 0) throw new FormatException("didn't understand " + string.Join(", ", extra));
     }

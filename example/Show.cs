@@ -14,7 +14,7 @@ static class ScreenReport
     public static void Show()
     {
         Console.WriteLine($"  -- screen at {Time.unscaledTime:0.00} s --");
-        var battle = GameHost.Controller;
+        var battle = BattleScene.Controller;
         if (battle != null && Battle.BattleController.BattleActive)
             Console.WriteLine($"  game: {Battle.BattleController.CurrentBattleState}{(Battle.BattleController.IsBossBattle ? ", boss battle" : "")}, Peglin "
                 + $"{battle.PlayerHealthController.CurrentHealth:0}/{battle.PlayerHealthController.MaxHealth:0}, enemies "
@@ -71,7 +71,7 @@ static class ScreenReport
         {
             var rect = (RectTransform)scroll.transform;
             var scrollCamera = scroll.GetComponentInParent<Canvas>().rootCanvas.worldCamera;
-            var home = rect.parent.TransformPoint(rect.localPosition + (Vector3)(GameHost.ScrollHome - rect.anchoredPosition));
+            var home = rect.parent.TransformPoint(rect.localPosition + (Vector3)(BattleScene.ScrollHome - rect.anchoredPosition));
             float moved = RectTransformUtility.WorldToScreenPoint(scrollCamera, home).y
                 - RectTransformUtility.WorldToScreenPoint(scrollCamera, rect.position).y;
             Console.WriteLine($"  scroll moved down {moved:0.0} px");

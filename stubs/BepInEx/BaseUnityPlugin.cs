@@ -35,7 +35,7 @@ namespace BepInEx
 
         protected ManualLogSource Logger => _logger ?? (_logger = new ManualLogSource(Info.Name));
 
-        // Public as in BepInEx, so the host can Reload() it.
+        // Public as in BepInEx (Logger is protected).
         public ConfigFile Config => _config ?? (_config = new ConfigFile(Path.Combine(Paths.ConfigPath, Info.GUID + ".cfg"), false));
     }
 

@@ -17,13 +17,11 @@ namespace BepInEx.Bootstrap
         public static Dictionary<string, BaseUnityPlugin> PluginInfos { get; } = new Dictionary<string, BaseUnityPlugin>();
         public static GameObject ManagerObject { get; private set; }
 
-        // Adds each [BepInPlugin] class deriving from BaseUnityPlugin in the assemblies (none given: all
-        // loaded ones) to the "BepInEx_Manager" object, kept across scenes; AddComponent runs its Awake.
-        // A GUID already loaded is skipped, so calling Start again loads nothing twice.
+        // Adds each [BepInPlugin] class deriving from BaseUnityPlugin in the assemblies to the
+        // "BepInEx_Manager" object, kept across scenes; AddComponent runs its Awake. A GUID already loaded
+        // is skipped, so calling Start again (another test in the same run) loads nothing twice.
         public static void Start(params Assembly[] pluginAssemblies)
         {
-            if (pluginAssemblies == null || pluginAssemblies.Length == 0)
-                pluginAssemblies = AppDomain.CurrentDomain.GetAssemblies();
             lock (PluginInfos)
             {
                 foreach (Type type in pluginAssemblies.Distinct().SelectMany(Types).Where(t => !t.IsAbstract

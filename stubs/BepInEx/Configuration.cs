@@ -83,14 +83,13 @@ namespace BepInEx.Configuration
             {
                 AcceptableValueBase range = Description?.AcceptableValues;
                 _value = range == null ? value : (T)range.Clamp(value);
-                if (Owner != null && Owner.SaveOnConfigSet) Owner.Save();
+                Owner?.Save();
             }
         }
     }
 
     public class ConfigFile
     {
-        private readonly object _lock = new object();
         private readonly List<ConfigEntryBase> _entries = new List<ConfigEntryBase>();
         private readonly List<(string Section, string Key, string Value)> _read = new List<(string, string, string)>();
 
@@ -102,63 +101,55 @@ namespace BepInEx.Configuration
         }
 
         public string ConfigFilePath { get; }
-        public bool SaveOnConfigSet { get; set; } = true;
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, string description) =>
             Bind(section, key, defaultValue, new ConfigDescription(description));
 
         public ConfigEntry<T> Bind<T>(string section, string key, T defaultValue, ConfigDescription configDescription = null)
         {
-            lock (_lock)
+            ConfigEntryBase old = Find(section, key);
+            if (old != null)
+                return old as ConfigEntry<T> ?? throw new ArgumentException($"{section}.{key} is bound as {old.SettingType.Name}");
+            var entry = new ConfigEntry<T>
             {
-                ConfigEntryBase old = Find(section, key);
-                if (old != null)
-                    return old as ConfigEntry<T> ?? throw new ArgumentException($"{section}.{key} is bound as {old.SettingType.Name}");
-                var entry = new ConfigEntry<T>
-                {
-                    Definition = new ConfigDefinition(section, key),
-                    DefaultValue = defaultValue,
-                    Description = configDescription ?? new ConfigDescription("")
-                };
-                entry.Value = defaultValue; // clamps; Owner not set yet, so no save
-                string text = FileValue(section, key);
-                if (text != null) entry.SetSerializedValue(text);
-                entry.Owner = this;
-                _entries.Add(entry);
-                Save();
-                return entry;
-            }
+                Definition = new ConfigDefinition(section, key),
+                DefaultValue = defaultValue,
+                Description = configDescription ?? new ConfigDescription("")
+            };
+            entry.Value = defaultValue; // clamps; Owner not set yet, so no save
+            string text = FileValue(section, key);
+            if (text != null) entry.SetSerializedValue(text);
+            entry.Owner = this;
+            _entries.Add(entry);
+            Save();
+            return entry;
         }
 
         // Every bound entry, and the file's values for keys not bound, sections in bind order.
         public void Save()
         {
-            lock (_lock)
+            var sb = new StringBuilder();
+            foreach (string section in _entries.Select(e => e.Definition.Section).Concat(_read.Select(r => r.Section)).Distinct())
             {
-                var sb = new StringBuilder();
-                foreach (string section in _entries.Select(e => e.Definition.Section).Concat(_read.Select(r => r.Section)).Distinct())
+                sb.Append($"[{section}]\n\n");
+                foreach (ConfigEntryBase e in _entries.Where(e => e.Definition.Section == section))
                 {
-                    sb.Append($"[{section}]\n\n");
-                    foreach (ConfigEntryBase e in _entries.Where(e => e.Definition.Section == section))
-                    {
-                        if (e.Description.Description.Length > 0)
-                            sb.Append("## " + e.Description.Description.Replace("\r", "").Replace("\n", "\n## ") + "\n");
-                        sb.Append($"# Setting type: {e.SettingType.Name}\n# Default value: {Write(e.DefaultValue)}\n");
-                        if (e.Description.AcceptableValues != null) sb.Append(e.Description.AcceptableValues.ToDescriptionString() + "\n");
-                        sb.Append($"{e.Definition.Key} = {e.GetSerializedValue()}\n\n");
-                    }
-                    foreach (var r in _read.Where(r => r.Section == section))
-                        if (Find(section, r.Key) == null)
-                            sb.Append($"{r.Key} = {r.Value}\n\n");
+                    if (e.Description.Description.Length > 0)
+                        sb.Append("## " + e.Description.Description.Replace("\r", "").Replace("\n", "\n## ") + "\n");
+                    sb.Append($"# Setting type: {e.SettingType.Name}\n# Default value: {Write(e.DefaultValue)}\n");
+                    if (e.Description.AcceptableValues != null) sb.Append(e.Description.AcceptableValues.ToDescriptionString() + "\n");
+                    sb.Append($"{e.Definition.Key} = {e.GetSerializedValue()}\n\n");
                 }
-                Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
-                File.WriteAllText(ConfigFilePath, sb.ToString());
+                foreach (var r in _read.Where(r => r.Section == section))
+                    if (Find(section, r.Key) == null)
+                        sb.Append($"{r.Key} = {r.Value}\n\n");
             }
+            Directory.CreateDirectory(Path.GetDirectoryName(ConfigFilePath));
+            File.WriteAllText(ConfigFilePath, sb.ToString());
         }
 
         private void ReadFile()
         {
-            _read.Clear();
             if (!File.Exists(ConfigFilePath)) return;
             string section = null;
             foreach (string raw in File.ReadAllLines(ConfigFilePath))

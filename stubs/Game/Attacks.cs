@@ -37,8 +37,6 @@ namespace Battle.Attacks
 
         public void SetOrb(Attack attack, bool heal) { _attack = attack; isHeal = heal; }
 
-        public long LastDamage { get; private set; }
-
         // The one damage rule: per-peg damage x pegs x multiplier + bonus.
         public long GetCurrentDamage(int pegTally, float multiplier, long bonus, int critCount, bool forDisplay)
         {
@@ -57,12 +55,12 @@ namespace Battle.Attacks
                 CriticalHitCount = BattleController.criticalHitCount,
             };
             var d = _currentAttackData;
-            LastDamage = GetCurrentDamage(d.PegMultipliersTally, d.DmgMult, d.DmgBonus, d.CriticalHitCount, false);
-            if (isHeal) battle.PlayerHealthController.Heal(LastDamage);
+            long damage = GetCurrentDamage(d.PegMultipliersTally, d.DmgMult, d.DmgBonus, d.CriticalHitCount, false);
+            if (isHeal) battle.PlayerHealthController.Heal(damage);
             else
             {
                 var enemy = battle.FrontEnemy();
-                if (enemy != null) enemy.TakeDamage(LastDamage);
+                if (enemy != null) enemy.TakeDamage(damage);
             }
         }
     }

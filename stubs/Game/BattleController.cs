@@ -93,9 +93,9 @@ namespace Battle
         }
 
         // Peg hits, multipliers and bonuses feed the shot's counters.
-        public void PegHit(bool crit, int multiplier = 1)
+        public void PegHit(bool crit)
         {
-            _pegMultiplierDamageTally += multiplier;
+            _pegMultiplierDamageTally++;
             if (crit) criticalHitCount++;
         }
         public void MultiplyDamage(float factor) => _damageMultiplier *= factor;
@@ -119,7 +119,6 @@ namespace Battle
             if (!BombsBusy) _nextThrow = Time.time + ThrowInterval;
             _bombsToThrowRegular += Math.Max(0, regular);
             _bombsToThrowRigged += Math.Max(0, rigged);
-            BombsBusy = _bombsToThrowRegular + _bombsToThrowRigged > 0;
             _bombDamage = damage;
         }
 
@@ -178,14 +177,12 @@ namespace Battle
             if (enemy != null) enemy.TakeDamage(damage);
         }
 
-        // A bomb has gone off; with none left the turn goes on (the next shot may be fired).
+        // A bomb has gone off (its count went down as it landed); nothing is left to do here.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private void OnBombDeath()
-        {
-            BombsBusy = _bombsToThrowRegular + _bombsToThrowRigged > 0;
-        }
+        private void OnBombDeath() { }
 
-        public bool BombsBusy { get; private set; }
+        // Bombs still to land: until they all have, the next shot waits.
+        public bool BombsBusy => _bombsToThrowRegular + _bombsToThrowRigged > 0;
 
         public void EnemyDied()
         {
@@ -202,7 +199,6 @@ namespace Battle
             BattleActive = false;
             _attackAt = -1f;
             _bombsToThrowRegular = _bombsToThrowRigged = _flyingRegular = _flyingRigged = 0;
-            BombsBusy = false;
             CurrentBattleState = won ? BattleState.Won : BattleState.GameOver;
             OnBattleEnded?.Invoke();
             IsBossBattle = false;

@@ -15,65 +15,59 @@ public static class BattleScene
     static TMP_FontAsset _font;
     static GameObject _bomb, _riggedBomb;
     static Sprite _peglin, _enemy;
-    static bool _tagDefined;
     static int _enemies;
 
     public static BattleController Controller { get; private set; }
     public static EnemyInfoManager Scroll { get; private set; }
-    public static GameObject BossBar { get; private set; }
-    public static Camera Camera { get; private set; }
+    // Where the game put the scroll (its anchored position at load), to measure how far it was moved.
     public static Vector2 ScrollHome { get; private set; }
 
-    // The game's own font, the one the scroll's text uses.
-    public static TMP_FontAsset GameFont
+    // The game's assets, made once: the bomb prefabs, the sprites, its own font (the scroll's), and
+    // the project's tags.
+    static void LoadAssets()
     {
-        get
-        {
-            if (_font == null)
-            {
-                _font = ScriptableObject.CreateInstance<TMP_FontAsset>();
-                _font.name = "GameFont SDF";
-                _font.material = new Material(Shader.Find("TextMeshPro/Distance Field")) { name = "GameFont SDF Material" };
-            }
-            return _font;
-        }
+        if (_bomb != null) return;
+        _bomb = BombPrefab("TossableBomb", new Color32(40, 40, 48, 255), false);
+        _riggedBomb = BombPrefab("TossableRiggedBomb", new Color32(200, 40, 30, 255), true);
+        _peglin = Disc(16, 8, new Color32(90, 170, 70, 255));
+        _enemy = Disc(16, 8, new Color32(150, 90, 60, 255));
+        _font = ScriptableObject.CreateInstance<TMP_FontAsset>();
+        _font.name = "GameFont SDF";
+        _font.material = new Material(Shader.Find("TextMeshPro/Distance Field")) { name = "GameFont SDF Material" };
+        EngineHost.DefineTag("BossHealthBar");
     }
 
     public static BattleController Load(bool boss, float playerMaxHealth)
     {
         Unload();
-        if (_bomb == null) { _bomb = BombPrefab("TossableBomb", new Color32(40, 40, 48, 255), false); _riggedBomb = BombPrefab("TossableRiggedBomb", new Color32(200, 40, 30, 255), true); }
-        if (_peglin == null) { _peglin = Disc(16, 8, new Color32(90, 170, 70, 255)); _enemy = Disc(16, 8, new Color32(150, 90, 60, 255)); }
+        LoadAssets();
 
         var camGo = Root(new GameObject("Main Camera"));
         camGo.tag = "MainCamera";
         camGo.transform.position = new Vector3(0, 0, -10);
-        Camera = camGo.AddComponent<Camera>();
-        Camera.orthographicSize = 5;
+        var camera = camGo.AddComponent<Camera>();
+        camera.orthographicSize = 5;
 
         // The enemy UI in the right-hand panel: the scroll at the top, the boss bar under it.
-        var ui = CameraCanvas("EnemyUICanvas", 10, 5);
+        var ui = CameraCanvas("EnemyUICanvas", camera, 10, 5);
         var scrollRect = Panel("EnemyScroll", ui, 0.8175f, 0.70f, 0.99f, 0.98f);
         ScrollHome = scrollRect.anchoredPosition;
         Scroll = scrollRect.gameObject.AddComponent<EnemyInfoManager>();
         Scroll._scrollAnim = Panel("ScrollAnim", scrollRect, 0, 0, 1, 1).gameObject.AddComponent<Animator>();
         Scroll._mask = Panel("Mask", scrollRect, 0.05f, 0.05f, 0.95f, 0.95f).gameObject.AddComponent<Image>();
         var title = Panel("Title", scrollRect, 0.1f, 0.8f, 0.9f, 0.95f).gameObject.AddComponent<TextMeshProUGUI>();
-        title.font = GameFont;
+        title.font = _font;
         title.text = "Enemies";
         Panel("UpcomingEnemies", ui, 0.62f, 0.90f, 0.80f, 0.98f).gameObject.AddComponent<PeglinUtils.Locators.UpcomingEnemyViewLocator>();
-        BossBar = null;
         if (boss)
         {
-            if (!_tagDefined) { EngineHost.DefineTag("BossHealthBar"); _tagDefined = true; }
             var bar = Panel("BossHealthBar", ui, 0.8175f, 0.60f, 0.99f, 0.65f);
-            BossBar = bar.gameObject;
-            BossBar.tag = "BossHealthBar";
-            BossBar.AddComponent<CanvasGroup>().alpha = 1f;
+            bar.gameObject.tag = "BossHealthBar";
+            bar.gameObject.AddComponent<CanvasGroup>().alpha = 1f;
             Panel("Fill", bar, 0, 0, 1, 1).gameObject.AddComponent<Image>().color = new Color(0.8f, 0.1f, 0.1f);
         }
 
-        var tips = CameraCanvas("TooltipCanvas", 5, 30);
+        var tips = CameraCanvas("TooltipCanvas", camera, 5, 30);
         tips.gameObject.AddComponent<TooltipManager>();
         var relic = Panel("RelicTooltip", tips, 0.4f, 0.4f, 0.6f, 0.6f);
         relic.gameObject.AddComponent<Image>();
@@ -104,10 +98,18 @@ public static class BattleScene
         var go = Root(new GameObject(barricade ? "Barricade" : boss ? "Boss" : "Enemy " + (_enemies + 1)));
         go.transform.position = new Vector3(barricade ? -2f : 2f * _enemies++, 2.5f, 0);
         go.AddComponent<SpriteRenderer>().sprite = _enemy;
+        var enemy = NewEnemy(go, hp, hp, boss, barricade);
+        enemy.Spawn(hp);
+        return enemy;
+    }
+
+    // An enemy as the game's prefabs carry it: its kind, types and starting health.
+    internal static Enemy NewEnemy(GameObject go, float hp, float cruciballHp, bool boss, bool barricade)
+    {
         var enemy = barricade ? go.AddComponent<BarricadeEnemy>() : go.AddComponent<Enemy>();
         enemy.enemyTypes = boss ? Enemy.EnemyType.Boss : Enemy.EnemyType.Melee;
-        enemy.StartingHealth = enemy.StartingHealthFirstCruciball = hp;
-        enemy.Spawn(hp);
+        enemy.StartingHealth = hp;
+        enemy.StartingHealthFirstCruciball = cruciballHp;
         return enemy;
     }
 
@@ -119,18 +121,16 @@ public static class BattleScene
         Roots.Clear();
         Controller = null;
         Scroll = null;
-        BossBar = null;
-        Camera = null;
     }
 
     static GameObject Root(GameObject go) { Roots.Add(go); return go; }
 
-    static RectTransform CameraCanvas(string name, float distance, int order)
+    static RectTransform CameraCanvas(string name, Camera camera, float distance, int order)
     {
         var go = Root(new GameObject(name, typeof(Canvas)));
         var canvas = go.GetComponent<Canvas>();
         canvas.renderMode = RenderMode.ScreenSpaceCamera;
-        canvas.worldCamera = Camera;
+        canvas.worldCamera = camera;
         canvas.planeDistance = distance;
         canvas.sortingOrder = order;
         return (RectTransform)go.transform;

@@ -12,8 +12,6 @@ using Worldmap;
 
 public static class GameHost
 {
-    public static BattleController Controller => BattleScene.Controller;
-
     // The map: act, floor within the act, Cruciball level.
     public static MapController SetUpMap(int act, int floor, int cruciball)
         => MapController.instance = new MapController(act, floor, cruciball);
@@ -21,10 +19,11 @@ public static class GameHost
     // Adds an act boss fight to the map's boss node and selects it.
     public static Data.MapDataBattle SetBossFight(string name)
     {
-        var node = TheMap().bossNode;
+        var map = TheMap();
+        var node = map.bossNode;
         var fight = ScriptableObject.CreateInstance<Data.MapDataBattle>();
         fight.name = name;
-        fight.bossType = "act " + TheMap().Act + " boss";
+        fight.bossType = "act " + map.Act + " boss";
         Array.Resize(ref node.potentialMapData, node.potentialMapData.Length + 1);
         node.potentialMapData[node.selectedBossIndex = node.potentialMapData.Length - 1] = fight;
         return fight;
@@ -40,10 +39,7 @@ public static class GameHost
         var fight = (Data.MapDataBattle)node.potentialMapData[node.selectedBossIndex];
         int index = fight.starterSpawns.Count + fight.waveGroups.Count;
         var prefab = EngineHost.NewPrefab(fight.name + (boss ? " Boss " : barricade ? " Barricade " : " Minion ") + index);
-        var enemy = barricade ? prefab.AddComponent<BarricadeEnemy>() : prefab.AddComponent<Enemy>();
-        enemy.enemyTypes = boss ? Enemy.EnemyType.Boss : Enemy.EnemyType.Melee;
-        enemy.StartingHealth = hp;
-        enemy.StartingHealthFirstCruciball = cruciballHp;
+        BattleScene.NewEnemy(prefab, hp, cruciballHp, boss, barricade);
         if (byAct.Length > 0)
         {
             var scale = prefab.AddComponent<ScaleHealthAndDamageByAct>();
@@ -75,8 +71,11 @@ public static class GameHost
     public static void SetOrb(float damage, float critDamage, bool heal = false)
         => Need().attackManager.SetOrb(new Battle.Attacks.Attack(damage, critDamage), heal);
 
-    // The player fires; false when the battle isn't waiting for a shot.
-    public static bool FireShot(Vector2 aim = default) => Need().Shoot(aim) != null;
+    // The player fires, when the battle is waiting for a shot.
+    public static void FireShot(Vector2 aim = default)
+    {
+        if (Need().Shoot(aim) == null) throw new InvalidOperationException("the battle isn't waiting for a shot");
+    }
 
     public static void HitPegs(int n, bool crit)
     {
@@ -89,7 +88,8 @@ public static class GameHost
     // A bonus peg while the ball is out, or a landing bonus (a relic's) before the attack.
     public static void AddBonus(int n)
     {
-        if (Need().Ball != null) Ball().HitBonus(n); else Need().AddDamageBonus(n);
+        var battle = Need();
+        if (battle.Ball != null) battle.Ball.HitBonus(n); else battle.AddDamageBonus(n);
     }
 
     public static void Land() => Ball().Land();
@@ -100,18 +100,15 @@ public static class GameHost
     public static void Win()
     {
         foreach (var e in UnityEngine.Object.FindObjectsOfType<Enemy>()) e.TakeDamage(e.CurrentHealth);
-        if (BattleController.BattleActive && Controller != null) Controller.EnemyDied();
+        if (BattleController.BattleActive && BattleScene.Controller != null) BattleScene.Controller.EnemyDied();
     }
 
     public static void Lose() => Need().PlayerHealthController.TakeDamage(float.MaxValue);
 
-    // Where the game put the scroll (its anchored position at load), to measure how far it was moved.
-    public static Vector2 ScrollHome => BattleScene.ScrollHome;
-
     static MapController TheMap() => MapController.instance ?? throw new InvalidOperationException("no map: use SetUpMap first");
 
     static BattleController Need()
-        => Controller != null && BattleController.BattleActive ? Controller : throw new InvalidOperationException("no battle running");
+        => BattleScene.Controller != null && BattleController.BattleActive ? BattleScene.Controller : throw new InvalidOperationException("no battle running");
 
     static PachinkoBall Ball() => Need().Ball ?? throw new InvalidOperationException("no ball in play: fire a shot first");
 }
