@@ -1,7 +1,7 @@
 // Stand-in only (no Unity counterpart): the host's part of Unity's player loop. Step(dt) runs one frame:
 // Time advances, Start (once), Update, coroutines, LateUpdate, then pending destroys. Also tags, prefabs,
 // Unity's message calls (cached reflection), destroying and copying objects. Exceptions thrown by
-// messages are logged to stderr (as Unity logs them) and kept in Exceptions.
+// messages are logged to stderr, as Unity logs them.
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -16,9 +16,6 @@ namespace UnityEngine
         internal static readonly List<Object> Pending = new List<Object>();
         internal static readonly List<Coroutine> Routines = new List<Coroutine>();
         static readonly HashSet<string> Tags = new HashSet<string> { "Untagged", "MainCamera" };
-
-        /// <summary>Exceptions thrown by Unity messages and coroutines (also printed to stderr).</summary>
-        public static readonly List<Exception> Exceptions = new List<Exception>();
 
         public static void DefineTag(string tag) { Tags.Add(tag); }
         internal static void CheckTag(string tag)
@@ -87,7 +84,6 @@ namespace UnityEngine
 
         internal static void LogException(Exception e, Object context)
         {
-            Exceptions.Add(e);
             Console.Error.WriteLine("[Error  : Unity Log] " + e + (context != null ? " (in " + context.name + ")" : ""));
         }
         internal static void LogError(string message) { Console.Error.WriteLine("[Error  : Unity Log] " + message); }
