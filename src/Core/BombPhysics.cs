@@ -77,12 +77,13 @@ namespace PeglinBalatroScore.Core
 
         public PhysicsBall AddBall(float x, float y, float radius, float velocityX = 0f, float velocityY = 0f)
         {
-            // The starting velocity is encoded as the offset from the previous position.
+            // The starting velocity is encoded as the offset from the previous position, over the
+            // substep that each move is measured against.
             var ball = new PhysicsBall {
                 X = x,
                 Y = y,
-                PreviousX = x - velocityX * StepSeconds,
-                PreviousY = y - velocityY * StepSeconds,
+                PreviousX = x - velocityX * StepSeconds / SubSteps,
+                PreviousY = y - velocityY * StepSeconds / SubSteps,
                 Radius = radius,
             };
             _balls.Add(ball);

@@ -244,6 +244,14 @@ namespace PeglinBalatroScore.Tests
         }
 
         [Fact]
+        public void AStartingVelocityIsKeptOverTheFirstStep()
+        {
+            var (physics, ball) = OneBall(0f, 0f, vy: 120f);
+            physics.Step(Step);
+            Assert.Equal(120f * Step, ball.Y, 3);
+        }
+
+        [Fact]
         public void SpeedIsCappedAtMaxSpeed()
         {
             var (physics, ball) = OneBall(0f, 0f);
