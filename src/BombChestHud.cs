@@ -991,7 +991,7 @@ namespace PeglinBalatroScore
             // moment later in FinishExplosion.
             if (boomAudio != null)
             {
-                boomAudio.volume = withSound ? FadeOutSeconds : 0f;
+                boomAudio.volume = withSound ? 1f : 0f;
             }
 
             if (withSound)
