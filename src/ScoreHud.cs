@@ -432,6 +432,7 @@ namespace PeglinBalatroScore {
                 if (resultWasBlank) _result.Punch(1f);
                 if (!Plugin.ShowOverkill.Value || BalatroScoreApi.IsSuppressed("overkill")) _overkill.Hide();
                 else if (_target > 0 && total >= _target) _overkill.Show(_tracker.IsHeal);
+                else _overkill.Hide();
             } else {
                 ShowValues(_tracker.Pegs, _tracker.PerPeg);
                 // In Ready the stamp is left alone until the fade ends, because FadeResult is
