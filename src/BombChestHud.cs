@@ -5,7 +5,6 @@ using Battle;
 using Battle.Attacks;
 using HarmonyLib;
 using PeglinBalatroScore.Core;
-using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Linq;
 using Battle.Enemies;
 using Battle.Enemies.Behaviours;
 using Cruciball;
