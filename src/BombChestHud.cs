@@ -301,7 +301,7 @@ namespace PeglinBalatroScore
             // A bomb can land close enough to the middle that the walls still hold back both corners
             // under gravity, and then it sits on nothing at all and covers the number. A push that
             // fades with how much there is to spill is what gives way first.
-            _physics.SpillPush = 2000f;
+            _physics.SpillPush = BombChestShape.SpillPush;
 
             // Built once here so there are walls before the first bomb. DropBomb rebuilds them
             // when a new chest starts.
@@ -412,7 +412,7 @@ namespace PeglinBalatroScore
         private void WatchBombs()
         {
             // Turned off in the settings, or held back by another mod through the API.
-            bool wanted = Plugin.ShowBombChest.Value && !BalatroScoreApi.IsSuppressed("bomb_chest");
+            bool wanted = Plugin.ShowBombChest.Value && !BalatroScoreApi.IsSuppressed(BalatroScoreApi.PartBombChest);
             if (!wanted)
             {
                 // While unwanted, the current throw is let go rather than followed.
@@ -587,7 +587,7 @@ namespace PeglinBalatroScore
                 _pop.Tick(delta);
 
                 // Once the number has been shown long enough it shatters.
-                if (_pop.Age >= 1.5f)
+                if (_pop.Age >= BombChestTimeline.NumberShatterSeconds)
                 {
                     // Once the pop is hidden, Showing is false and later frames skip this block.
                     ShatterNumber();
@@ -847,7 +847,7 @@ namespace PeglinBalatroScore
 
                 Texture2D texture = piece.Splinter ? _splinterTexture : _plankTexture;
                 // Drawn at 2.5 times the texture's pixel size.
-                rect.sizeDelta = new Vector2(texture.width, texture.height) * 2.5f;
+                rect.sizeDelta = new Vector2(texture.width, texture.height) * ChestArt.PixelUnits;
 
                 RawImage image = rect.gameObject.AddComponent<RawImage>();
                 image.texture = texture;
@@ -894,7 +894,7 @@ namespace PeglinBalatroScore
                 rect.anchorMin = rect.anchorMax = new Vector2(0.5f, 0.5f);
 
                 // Squares of 3.75 units.
-                rect.sizeDelta = Vector2.one * 2.5f * 1.5f;
+                rect.sizeDelta = Vector2.one * ChestArt.PixelUnits * 1.5f;
 
                 Image image = rect.gameObject.AddComponent<Image>();
                 // Every third chip is dark: i = 0, 3, 6 and 9, so four of the ten.

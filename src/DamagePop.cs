@@ -12,7 +12,7 @@ namespace PeglinBalatroScore
     {
         public const float FontSize = 30f;
         private static readonly Color32 Fill = ScoreColours.BombRed;
-        private static readonly Color32 Edge = new Color32(24, 18, 16, 255);
+        private static readonly Color32 Edge = ScoreColours.Outline;
         // dark copies behind the fill, making the outline
         private static readonly Vector2[] OutlineOffsets =
         {

@@ -146,7 +146,7 @@ namespace PeglinBalatroScore {
         /// <summary>
         /// Used until the first shot sets it from the floor.
         /// </summary>
-        double _flameStart = 0.1;
+        double _flameStart = FlameCurve.StartRatio;
 
         // How far the game's own canvases are moved down to keep clear of the boss bar.
         float _shift;
@@ -332,7 +332,7 @@ namespace PeglinBalatroScore {
             bool wanted = Plugin.ShowScore.Value
                 && Time.timeScale > 0f
                 && (_tracker.Phase != ScorePhase.Ready || (inBattle && ScrollVisible()))
-                && !BalatroScoreApi.IsSuppressed("score");
+                && !BalatroScoreApi.IsSuppressed(BalatroScoreApi.PartScore);
             // At 6 per second a full fade in or out takes about 0.17 s.
             _alpha = Mathf.MoveTowards(_alpha, wanted ? 1f : 0f, FadeSpeed * dt);
 
@@ -429,7 +429,7 @@ namespace PeglinBalatroScore {
                 bool resultWasBlank = _result.Value < 0;
                 _result.SetValue(total, ScoreFormat.Format(total));
                 if (resultWasBlank) _result.Punch(1f);
-                if (!Plugin.ShowOverkill.Value || BalatroScoreApi.IsSuppressed("overkill")) _overkill.Hide();
+                if (!Plugin.ShowOverkill.Value || BalatroScoreApi.IsSuppressed(BalatroScoreApi.PartOverkill)) _overkill.Hide();
                 else if (_target > 0 && total >= _target) _overkill.Show(_tracker.IsHeal);
                 else _overkill.Hide();
             } else {
