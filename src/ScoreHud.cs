@@ -639,7 +639,7 @@ namespace PeglinBalatroScore {
             _timesRect.anchoredPosition = new Vector2(0, TimesDrop);
             _timesRect.sizeDelta = new Vector2(TimesGap, BoxHeight);
             _result.Layout(Vector2.zero, new Vector2(width, BoxHeight));
-            _overkill.Layout(new Vector2(0, 59), new Vector2(width * BurstExtraIntensity, 44));
+            _overkill.Layout(new Vector2(0, 59), new Vector2(width * 0.9f, 44));
         }
 
         /// <summary>
