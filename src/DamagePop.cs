@@ -116,8 +116,8 @@ namespace PeglinBalatroScore
 
             // Rises 14 units over 1.5 s with easing, then holds. Tick never hides the pop, so
             // callers decide when using Age.
-            float float_ = Mathf.SmoothStep(0f, 1f, Mathf.Clamp01(_age / 1.5f));
-            _rect.anchoredPosition = _start + new Vector2(0f, RiseDistance * float_);
+            float rise = Mathf.SmoothStep(0f, 1f, Mathf.Clamp01(_age / 1.5f));
+            _rect.anchoredPosition = _start + new Vector2(0f, RiseDistance * rise);
             // Sways ±3 degrees.
             _rect.localRotation = Quaternion.Euler(0f, 0f, Mathf.Sin(_age * 7f) * 3f);
         }

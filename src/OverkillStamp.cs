@@ -131,15 +131,15 @@ namespace PeglinBalatroScore
             if (!Showing) return;
             _age += deltaTime;
 
-            float throw_ = Mathf.Clamp01(_age / StampTime);
-            // Ease-out: halfway through the throw, fade is 0.75, so the scale is 2.4 → 1.35.
-            float fade = 1 - (1 - throw_) * (1 - throw_);
-            float scale = Mathf.Lerp(StampFromScale, 1f, fade);
+            float thrown = Mathf.Clamp01(_age / StampTime);
+            // Ease-out: halfway through the throw, eased is 0.75, so the scale is 2.4 → 1.35.
+            float eased = 1 - (1 - thrown) * (1 - thrown);
+            float scale = Mathf.Lerp(StampFromScale, 1f, eased);
             // The wobble starts only after the stamp has landed.
-            var bounce = throw_ >= 1f ? Mathf.Sin(time * 5f) * 2f + VisualRandom.Range(-0.6f, 0.6f) : 0f;
+            var bounce = thrown >= 1f ? Mathf.Sin(time * 5f) * 2f + VisualRandom.Range(-0.6f, 0.6f) : 0f;
             _rect.localScale = Vector3.one * scale;
             // Turns from -22° to the resting -4° during the throw.
-            _rect.localRotation = Quaternion.Euler(0f, 0f, Mathf.Lerp(-22f, RestAngle, throw_) + bounce);
+            _rect.localRotation = Quaternion.Euler(0f, 0f, Mathf.Lerp(-22f, RestAngle, thrown) + bounce);
 
             float wander = Mathf.PerlinNoise(time * 9f, 0.3f);
             var top = Color32.Lerp(_palette.Bright, _palette.Core, wander);
@@ -148,7 +148,7 @@ namespace PeglinBalatroScore
             _text.colorGradient = new VertexGradient(top, top, bottom, bottom);
 
             // Passes 1.4 while the stamp is being thrown, then 1.0.
-            _backFlame.Tick(deltaTime, throw_ >= 1f ? 1.0 : 1.4);
+            _backFlame.Tick(deltaTime, thrown >= 1f ? 1.0 : 1.4);
             _letterFill.Tick(deltaTime, 1.1);
         }
 
