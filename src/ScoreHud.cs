@@ -527,19 +527,19 @@ namespace PeglinBalatroScore {
             // The fit is computed in canvas units, so the CanvasScaler's own scale doesn't
             // enter it; the widget's transform scale is the only size change.
 
-            Vector2 a = ToCanvas(new Vector2(left, floor));
-            Vector2 c = ToCanvas(new Vector2(right, top));
+            Vector2 leftFloor = ToCanvas(new Vector2(left, floor));
+            Vector2 rightTop = ToCanvas(new Vector2(right, top));
             // The box's scale fills part of the band between the two.
-            float rawHeight = a.y - c.y;
+            float rawHeight = leftFloor.y - rightTop.y;
             // At 109 canvas units the scale is 109 × 0.56 / 58 ≈ 1.05 with the user scale at 1.
             // The 0.1 floor keeps the scale positive, so the width below never divides by zero.
             float scale = Mathf.Max(0.1f, rawHeight
                 * BandFill / BoxHeight * Plugin.Scale.Value);
             // Refit the width once the scale is known.
-            float fitWidth = (c.x - a.x) / scale;
+            float fitWidth = (rightTop.x - leftFloor.x) / scale;
             // The half-unit tolerance stops a rebuild of every box each frame over rounding noise.
             if (Mathf.Abs(fitWidth - _layoutWidth) > 0.5f) LayoutWidget(fitWidth);
-            _root.anchoredPosition = (a + c) / 2f
+            _root.anchoredPosition = (leftFloor + rightTop) / 2f
                 + new Vector2(Plugin.OffsetX.Value, Plugin.OffsetY.Value);  // straight to the band's middle
             _root.localScale = Vector3.one * scale;
         }
@@ -702,8 +702,7 @@ namespace PeglinBalatroScore {
                 // would move that subtree twice.
                 if (candidates.Exists(other => other != candidate && candidate.IsChildOf(other))) continue;
                 // Skip a candidate already shifted; shifts on its descendants give way to one on it.
-                bool alreadyCovered = _shifts.Exists(s => s.Target == candidate);
-                if (alreadyCovered) continue;
+                if (_shifts.Exists(s => s.Target == candidate)) continue;
                 // The new shift on the ancestor moves these descendants too, so their own shifts
                 // are restored and dropped first, or they would move twice.
                 foreach (var child in _shifts.FindAll(s => s.Target.IsChildOf(candidate))) {
