@@ -21,7 +21,7 @@ namespace PeglinBalatroScore
         public const float PixelUnits = 2.5f;
 
         /// <summary>The wall thickness, in pixels either way.</summary>
-        private static int WallPixels => Mathf.Max(2, Mathf.RoundToInt(2f));
+        private const int WallPixels = 2;
 
         /// <summary>
         /// If the outer width is 50 block units, the texture is 50 / 2.5 = 20 pixels wide.
