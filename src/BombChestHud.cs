@@ -38,7 +38,8 @@ namespace PeglinBalatroScore
         /// </summary>
         private static BombChestHud _instance;
 
-        // How tall Peglin is, as a fraction of the chest. Decides the chest's size at placement.
+        // How tall the chest is, as a fraction of Peglin's height. Decides the chest's size at
+        // placement.
         private const float HeightOfPeglin = 0.8f;
 
         // The chest stands behind Peglin: this much of a Peglin's width between them.
@@ -99,8 +100,8 @@ namespace PeglinBalatroScore
         /// </summary>
         private readonly List<BombView> _bombs = new List<BombView>();
 
-        // Bombs waiting their turn to explode. They used to be destroyed in one frame, and it must
-        // now be spread out so the explosions can be heard as well as seen.
+        // Bombs waiting their turn to explode, queued when the lid goes down and set off by
+        // ExplodeQueued.
         private readonly Queue<BombView> _toExplode = new Queue<BombView>();
 
         /// <summary>
@@ -186,17 +187,16 @@ namespace PeglinBalatroScore
         /// </summary>
         private float _nextCanvasSync;
 
-        // How many bombs the battle had queued to the throw when this last seen, and how many of
-        // them were riggeds. A difference between a frame's reading is a bomb picked up since. The
-        // riggeds have to be counted apart: the throw is over only when both counts are gone, and
-        // while they were not counted the second one empting read as the throw ending, which is the
-        // chest running away with part of the pile still in the battle.
+        // How many regular and rigged bombs the battle had queued to the throw when last read. A
+        // rise between two readings is a bomb picked up since. The two are counted apart: the throw
+        // is over only when both counts are empty, and counting one alone would take its emptying
+        // for the end of the throw, with part of the pile still in the battle.
         private int _seenBombs;
 
         private int _seenRiggedBombs;
 
-        // The last throw ran out of bombs while the chest was paused. There is nothing to count up,
-        // so the chest holds still until a bomb goes back into the throw.
+        // The chest was unwanted during this throw, so the throw is let go rather than followed.
+        // The hold lifts once both counts are back at 0 with the chest wanted, or the battle ends.
         private bool _keepDropped;
 
         // One bomb in the chest: its physics body, its picture, and whether it has gone off.

@@ -312,8 +312,6 @@ namespace PeglinBalatroScore {
             // A count is dropped when the battle is gone, ends when the battle falls back
             // to its stub state, and otherwise follows the game's numbers.
             if (_tracker.Phase == ScorePhase.Counting) {
-                // A lost battle drops the count, a stub battle ends it with what was counted, and
-                // otherwise it follows the game.
                 if (battle == null) {
                     _tracker.Clear();
                 } else if (Battle.BattleController.CurrentBattleState == Battle.BattleController.BattleState.StubBattle) {
