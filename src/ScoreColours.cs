@@ -29,7 +29,7 @@ namespace PeglinBalatroScore
         /// <summary>
         /// This is the same gold as DamageFace and Times.
         /// </summary>
-        public static readonly Color32 ResultBorder = new Color32(222, 170, 30, 255);
+        public static readonly Color32 ResultBorder = DamageFace;
         public static readonly Color32 BombRed = new Color32(190, 50, 40, 255);
 
 
@@ -39,6 +39,6 @@ namespace PeglinBalatroScore
         /// </summary>
         public static readonly Color32 TextShadow = new Color32(28, 22, 20, 200);
         public static readonly Color32 Outline = new Color32(24, 18, 16, 255);
-        public static readonly Color32 Times = new Color32(222, 170, 30, 255);
+        public static readonly Color32 Times = DamageFace;
     }
 }
