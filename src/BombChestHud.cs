@@ -897,8 +897,8 @@ namespace PeglinBalatroScore
                 rect.sizeDelta = Vector2.one * ChestArt.PixelUnits * 1.5f;
 
                 Image image = rect.gameObject.AddComponent<Image>();
-                // Every third chip is dark: i = 0, 3, 6 and 9, so four of the ten.
-                image.color = i % 3 == 0 ? new Color32(24, 18, 16, 255) : new Color32(255, 255, 255, 255);
+                // Every third chip takes the digits' dark outline: i = 0, 3, 6 and 9, so four of the ten.
+                image.color = i % 3 == 0 ? ScoreColours.Outline : new Color32(255, 255, 255, 255);
                 image.raycastTarget = false;
 
                 float x = centre.x + ((float)_random.NextDouble() - 0.5f) * spread;
