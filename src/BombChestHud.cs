@@ -235,9 +235,7 @@ namespace PeglinBalatroScore
         // can start, including a second throw mid-way through the first.
         internal static void BombDamage(BombLob bomb, long amount)
         {
-            // Records the hit whatever the chest is doing: the score flies out of the bomb itself
-            // (Peglin's own number), so the total number climbs off the bomb that earned it and the
-            // digits shatter when they land, and the chest is just a mirror of what it already shows.
+            // The score's bomb tally takes the hit whatever the chest is doing.
             if (bomb != null)
             {
                 // Recorded before the instance check, so the score counts bomb hits even with no
@@ -251,9 +249,7 @@ namespace PeglinBalatroScore
                 return;
             }
 
-            // Once per bomb. The score dies the moment it hits its bomb, but the chest only gets the
-            // damage when the bomb lands, which can be later, so a hit is the first place it can be
-            // sure to send it.
+            // Once per bomb: the chest takes a bomb's damage from its first hit only.
             if (_instance._countedBombs.Add(bomb.GetInstanceID()))
             {
                 // HashSet.Add is false for an instance id already seen, so a second hit from the
@@ -405,10 +401,10 @@ namespace PeglinBalatroScore
 
         // ---- reading Peglin's bombs off the battle ----
 
-        // The mod is allowed to show something (a boss banner wants the chest out of the way), so
-        // how the throw ends on its own has to be remembered rather than done here, which is why
-        // the banner could leave one part-way behind and the next round's throw started on top of
-        // it. A bomb in the throw again brings the chest back.
+        // Follows the throw off the battle's two bomb counts. A chest that is unwanted part-way
+        // through a throw (turned off, or hidden by another mod) lets that throw go, so the next
+        // throw never starts on top of a part-way pile. The next throw once it is wanted again
+        // brings the chest back.
         private void WatchBombs()
         {
             // Turned off in the settings, or held back by another mod through the API.
@@ -503,9 +499,9 @@ namespace PeglinBalatroScore
             // Runs before the pause check, so the counts are still read while the game is paused.
             WatchBombs();
 
-            // The pause screen only freezes time, it does not stop the mod, so the bombs hanging in
-            // the air and the lid coming down would both stand still for as long as it was open, and
-            // land the moment it closed. Frozen is defined as no time passing.
+            // The pause screen only freezes the game's time. The chest runs on unscaled time, so
+            // without this its bombs would keep falling and its lid keep dropping behind the pause
+            // screen. Paused means a time scale of 0.
             if (Time.timeScale <= 0f)
             {
                 return;

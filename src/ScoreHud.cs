@@ -725,7 +725,7 @@ namespace PeglinBalatroScore {
                 if (_bossBars == null) return false;
                 // Forces a rescan on this LateUpdate so the newly found bar is among the shifted
                 // elements straight away.
-                _nextShiftSearch = 0;  // the shifts can follow now
+                _nextShiftSearch = 0;
             }
             var corners = new Vector3[4];
             foreach (var group in _bossBars.GetComponentsInChildren<CanvasGroup>(false)) {
