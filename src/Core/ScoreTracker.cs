@@ -11,8 +11,6 @@ namespace PeglinBalatroScore.Core
     public class ScoreTracker
     {
         private float _hold;
-        private long _reportTotal;
-        private bool _reportHeal;
 
         public float ResultHoldSeconds { get; set; } = 3f;
         public ScorePhase Phase { get; private set; }
@@ -46,8 +44,8 @@ namespace PeglinBalatroScore.Core
             Phase = ScorePhase.Result;
             _hold = ResultHoldSeconds;
             ReportPending = true;
-            _reportTotal = LastShotTotal = total;
-            _reportHeal = LastShotWasHeal = IsHeal;
+            LastShotTotal = total;
+            LastShotWasHeal = IsHeal;
         }
 
         /// <summary>The game's own number replaces the estimate, shown and waiting alike.</summary>
@@ -55,7 +53,6 @@ namespace PeglinBalatroScore.Core
         {
             if (Phase != ScorePhase.Result && !ReportPending) return;
             if (Phase == ScorePhase.Result) Total = damage;
-            if (ReportPending) _reportTotal = damage;
             LastShotTotal = damage;
         }
 
@@ -79,11 +76,11 @@ namespace PeglinBalatroScore.Core
             Pegs = PerPeg = Total = 0;
         }
 
-        /// <summary>The waiting report, given once.</summary>
+        /// <summary>The waiting report, the last shot's, given once.</summary>
         public bool TakeReport(out long total, out bool heal)
         {
-            total = _reportTotal;
-            heal = _reportHeal;
+            total = LastShotTotal;
+            heal = LastShotWasHeal;
             if (!ReportPending) return false;
             ReportPending = false;
             return true;
